@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace TalveLia.SMS.APPCMPP2
+{
+    public class AboutForm : Form
+    {
+    }
+}
