@@ -1500,6 +1500,7 @@ namespace TalveLia.SMS.APPCMPP2
                     // Append mode keeps earlier entries when the program restarts on the same day.
                     msglogfile = System.IO.File.Open(msgfile, System.IO.FileMode.Append, System.IO.FileAccess.Write);
                     msgwrite = new System.IO.StreamWriter(msglogfile);
+                    msgwrite.AutoFlush = true;
                 }
 
                 //打开监视错误日志
@@ -1522,6 +1523,7 @@ namespace TalveLia.SMS.APPCMPP2
                     string errfile = string.Format("{0}Err_{1}.log", url, errfilename);
                     errlogfile = System.IO.File.Open(errfile, System.IO.FileMode.Append, System.IO.FileAccess.Write);
                     errwrite = new System.IO.StreamWriter(errlogfile);
+                    errwrite.AutoFlush = true;
                 }
 
                 this.OnMsg("日志维护成功!", MsgLevel.Sys);

@@ -62,11 +62,18 @@ namespace TalveLia.SMS.BusinessFactory
         }
 
         /// <summary>
-        /// 发送中太久而没有发出的数据重新等待发送
+        /// 发送中太久而没有发出的数据重新等待发送。取数据线程不捕获异常，所以错误只记入日志。
         /// </summary>
         public static void UpdateUnSendMsg()
         {
-            DbHelper.ExecuteNonQuery("UPDATE mt_wait SET state=0 WHERE state=1 AND state_time < NOW() - INTERVAL @p0 MINUTE", UnSendMinutes);
+            try
+            {
+                DbHelper.ExecuteNonQuery("UPDATE mt_wait SET state=0 WHERE state=1 AND state_time < NOW() - INTERVAL @p0 MINUTE", UnSendMinutes);
+            }
+            catch (Exception ex)
+            {
+                log4netService.Error("UpdateUnSendMsg出错：" + ex.Message);
+            }
         }
 
         /// <summary>

@@ -59,7 +59,9 @@ namespace TalveLia.SMS.APPCMPP2.MyThread
                     // next timeout.
                     _syncEvents.NewItemEvent.Set();
                 }
-                else if (_thread.ThreadState == ThreadState.Suspended)//已挂起
+                // A thread suspended while it waits reads SuspendRequested | WaitSleepJoin, so the
+                // suspend flags are tested as flags.
+                else if ((_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)//已挂起
                 {
                     this.OnThreadState(ThreadState.Running);
                     this._thread.Resume();
@@ -173,15 +175,14 @@ namespace TalveLia.SMS.APPCMPP2.MyThread
         #region IsStop
 
         /// <summary>
-        /// True when no thread exists yet, or it has ended or is being aborted. An unstarted or
-        /// suspended thread counts as not stopped.
+        /// True when no thread exists yet, or it has ended or is being aborted. ThreadState is a
+        /// flag set (an aborted thread reads Stopped | AbortRequested), so each flag is tested on
+        /// its own. An unstarted or suspended thread counts as not stopped.
         /// </summary>
         public bool IsStop()
         {
             if (_thread != null
-                && _thread.ThreadState != ThreadState.Stopped
-                && _thread.ThreadState != ThreadState.Aborted
-                && _thread.ThreadState != ThreadState.AbortRequested
+                && (_thread.ThreadState & (ThreadState.Stopped | ThreadState.Aborted | ThreadState.AbortRequested)) == 0
                 )
                 return false;
             return true;
