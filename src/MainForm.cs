@@ -492,6 +492,8 @@ namespace TalveLia.SMS.APPCMPP2
             // notifyIcon
             // 
             this.notifyIcon.Text = "移动网关客户端";
+            // Without an icon a NotifyIcon shows nothing in the tray, and the hidden window could not come back.
+            this.notifyIcon.Icon = this.Icon;
             this.notifyIcon.Click += new System.EventHandler(this.notifyIcon_Click);
 
             // 
