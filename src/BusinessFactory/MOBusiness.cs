@@ -12,15 +12,4 @@ namespace TalveLia.SMS.BusinessFactory
                 mo.Guid, mo.MSGID, mo.RECV_TIME, mo.LONG_SERV_NO, mo.SERV_CODE, mo.MOBILE_NO, (int)mo.ISMG, mo.SMS_CONTENT, mo.REMARK, mo.PROGRAM_ID);
         }
     }
-
-    public static class DBTestBusiness
-    {
-        /// <summary>
-        /// 连接不上数据库时抛出异常
-        /// </summary>
-        public static void TestDB()
-        {
-            DbHelper.ExecuteScalar("SELECT 1");
-        }
-    }
 }

@@ -1,5 +1,4 @@
 using System.Configuration;
-using System.Data;
 using MySqlConnector;
 
 namespace TalveLia.SMS.DBFactory

@@ -22,25 +22,10 @@ namespace MyControls
         public int Y { get; set; }
         public int Width { get; set; }
         public int Height { get; set; }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", X, Y, Width, Height);
-        }
     }
 
     public class CustomRectangleConverter : TypeConverter
     {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-        {
-            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-        }
-
-        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
-        {
-            return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
-        }
-
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
             string text = value as string;
@@ -49,12 +34,6 @@ namespace MyControls
             if (parts.Length != 4) throw new FormatException("CustomRectangle格式应为 X, Y, Width, Height：" + text);
             return new CustomRectangle(int.Parse(parts[0].Trim(), CultureInfo.InvariantCulture), int.Parse(parts[1].Trim(), CultureInfo.InvariantCulture),
                 int.Parse(parts[2].Trim(), CultureInfo.InvariantCulture), int.Parse(parts[3].Trim(), CultureInfo.InvariantCulture));
-        }
-
-        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
-        {
-            if (destinationType == typeof(string) && value is CustomRectangle) return value.ToString();
-            return base.ConvertTo(context, culture, value, destinationType);
         }
     }
 }
