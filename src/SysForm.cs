@@ -63,11 +63,13 @@ namespace TalveLia.SMS.APPCMPP2
         {
             this.SuspendLayout();
 
+            // The file that 保存 writes: ConfigurationManager.AppSettings keeps the values of the program's start.
+            KeyValueConfigurationCollection saved = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings;
             int count = _settings.GetLength(0);
             for (int i = 0; i < count; i++)
             {
                 string key = _settings[i, 0];
-                string value = ConfigurationManager.AppSettings[key];
+                string value = saved[key] == null ? null : saved[key].Value;
                 int y = 12 + i * 28;
 
                 if (key == "AutoConnection")

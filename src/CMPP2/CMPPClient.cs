@@ -84,13 +84,15 @@ namespace TalveLia.SMS.CMPP2
         }
 
         /// <summary>
-        /// 发送CMPP_SUBMIT（UCS2编码，要求状态报告）。长短信的一部分带6字节的消息头。
+        /// 发送CMPP_SUBMIT（要求状态报告）。wapUrl为空时是UCS2编码的文本，长短信的一部分带6字节的消息头；
+        /// 否则是WAP Push（见WapPush）。
         /// </summary>
         public void Submit(ulong msgId, string mobile, string content, uint seq, string servCode, string feeType,
             string fee, string srcId, string wapUrl, uint pkTotal, uint pkNumber)
         {
-            byte[] text = Encoding.BigEndianUnicode.GetBytes(content ?? "");
-            bool isPart = pkTotal > 1;
+            bool isWap = !string.IsNullOrEmpty(wapUrl);
+            byte[] text = isWap ? WapPush(wapUrl, content) : Encoding.BigEndianUnicode.GetBytes(content ?? "");
+            bool isPart = !isWap && pkTotal > 1;
             MemoryStream body = new MemoryStream();
             CMPPUtil.WriteUInt64(body, msgId);
             body.WriteByte((byte)pkTotal);
@@ -101,8 +103,8 @@ namespace TalveLia.SMS.CMPP2
             body.WriteByte(0);//Fee_UserType
             CMPPUtil.WriteString(body, "", 21);//Fee_terminal_Id
             body.WriteByte(0);//TP_pId
-            body.WriteByte((byte)(isPart ? 1 : 0));//TP_udhi
-            body.WriteByte(8);//Msg_Fmt UCS2
+            body.WriteByte((byte)(isPart || isWap ? 1 : 0));//TP_udhi
+            body.WriteByte((byte)(isWap ? 4 : 8));//Msg_Fmt 二进制或UCS2
             CMPPUtil.WriteString(body, _spid, 6);
             CMPPUtil.WriteString(body, feeType, 2);
             CMPPUtil.WriteString(body, fee, 6);
@@ -119,6 +121,26 @@ namespace TalveLia.SMS.CMPP2
             body.Write(text, 0, text.Length);
             CMPPUtil.WriteString(body, "", 8);//Reserve
             Send(CMPP_Command_Id.CMPP_SUBMIT, seq, body.ToArray());
+        }
+
+        /// <summary>
+        /// WAP Push的Service Indication：用户数据头（16位端口，目的2948，源9200），WSP Push头
+        /// （application/vnd.wap.sic），WBXML编码的SI文档（href为url，文本为text，UTF-8）
+        /// </summary>
+        private static byte[] WapPush(string url, string text)
+        {
+            List<byte> data = new List<byte>
+            {
+                6, 5, 4, 0x0B, 0x84, 0x23, 0xF0,//UDH：端口寻址
+                1, 6, 1, 0xAE,//WSP：Transaction ID，Push，头长度，application/vnd.wap.sic
+                2, 5, 0x6A, 0,//WBXML 1.2，SI 1.0，UTF-8，无字符串表
+                0x45, 0xC6, 0x0B, 3//<si><indication href="
+            };
+            data.AddRange(Encoding.UTF8.GetBytes(url));
+            data.AddRange(new byte[] { 0, 1, 3 });//">
+            data.AddRange(Encoding.UTF8.GetBytes(text ?? ""));
+            data.AddRange(new byte[] { 0, 1, 1 });//</indication></si>
+            return data.ToArray();
         }
 
         public void ActiveTest(uint seq)

@@ -24,7 +24,6 @@ namespace ISMG
         private readonly List<Session> _sessions = new List<Session>();
         private TcpListener _listener;
         private volatile Session _current;
-        private volatile string _lastSrcId = "";
         private int _seq;
         private long _msgId;
 
@@ -56,17 +55,17 @@ namespace ISMG
             lock (_sessions) foreach (Session s in _sessions.ToArray()) Close(s);
         }
 
-        /// <summary>MO上行短信，UCS2，最多70字</summary>
-        public bool SendMo(string mobile, string text)
+        /// <summary>MO上行短信（手机号码发给dest），UCS2，最多70字</summary>
+        public bool SendMo(string mobile, string dest, string text)
         {
             Session s = Current("mo");
             if (s == null) return false;
             byte[] content = Encoding.BigEndianUnicode.GetBytes(text ?? "");
             if (content.Length > 140) Array.Resize(ref content, 140);
             ulong msgId = NewMsgId();
-            uint seq = SendDeliver(s, msgId, _lastSrcId, mobile, 8, 0, content);
+            uint seq = SendDeliver(s, msgId, dest, mobile, 8, 0, content);
             Print(string.Format("sent MO DELIVER seq={0} msgid={1} mobile={2} dest={3} text={4}",
-                seq, msgId, mobile, _lastSrcId, Encoding.BigEndianUnicode.GetString(content)));
+                seq, msgId, mobile, dest, Encoding.BigEndianUnicode.GetString(content)));
             return true;
         }
 
@@ -218,8 +217,11 @@ namespace ISMG
                 int length = p[i++];
                 if (i + length > p.Length) throw new IndexOutOfRangeException();
                 int skip = udhi == 1 && length > 0 ? p[i] + 1 : 0;
-                string text = Decode(fmt, p, i + skip, Math.Max(0, length - skip)).Replace("\r", "\\r").Replace("\n", "\\n");
-                Print(string.Format("SUBMIT seq={0} mobile={1} part={2}/{3} src={4} service={5} msg_src={6} rd={7} fmt={8} msgid={9} text={10}",
+                // Msg_Fmt 4，用户数据头是目的端口2948的端口寻址：WAP Push
+                bool wap = fmt == 4 && skip == 7 && p[i + 1] == 5 && (p[i + 3] << 8 | p[i + 4]) == 2948;
+                string text = (wap ? DecodeWapPush(p, i + skip, i + length) : "text=" + Decode(fmt, p, i + skip, Math.Max(0, length - skip)))
+                    .Replace("\r", "\\r").Replace("\n", "\\n");
+                Print(string.Format("SUBMIT seq={0} mobile={1} part={2}/{3} src={4} service={5} msg_src={6} rd={7} fmt={8} msgid={9} {10}",
                     seq, string.Join(",", mobiles), p[21], p[20], srcId, Str(p, 24, 10), Str(p, 59, 6), rd, fmt, msgId, text));
             }
             catch (Exception)
@@ -228,7 +230,6 @@ namespace ISMG
                 Send(s, SUBMIT | RESP, seq, Cat(B64(msgId), new byte[] { 1 }));
                 return;
             }
-            _lastSrcId = srcId;
             Send(s, SUBMIT | RESP, seq, Cat(B64(msgId), new byte[] { 0 }));
             if (rd != 1) return;
 
@@ -265,6 +266,22 @@ namespace ISMG
         {
             Encoding e = fmt == 8 ? Encoding.BigEndianUnicode : fmt == 15 ? Encoding.GetEncoding(936) : Encoding.ASCII;
             return e.GetString(p, i, n);
+        }
+
+        /// <summary>WAP Push SI：跳过WSP头和WBXML头，href和文本是其后的两个内联字符串（0x03 ... 0x00），返回"wap=href text=文本"</summary>
+        private static string DecodeWapPush(byte[] p, int i, int end)
+        {
+            i += 2;//Transaction ID，PDU类型
+            i += p[i] + 1 + 4;//头长度和头，WBXML版本、公共标识、字符集、字符串表长度
+            List<string> strings = new List<string>();
+            for (; i < end; i++)
+            {
+                if (p[i] != 3) continue;
+                int z = Array.IndexOf(p, (byte)0, i + 1, end - i - 1);
+                strings.Add(Encoding.UTF8.GetString(p, i + 1, z - i - 1));
+                i = z;
+            }
+            return "wap=" + strings[0] + " text=" + strings[1];
         }
 
         private static byte[] Md5(byte[] data) { using (MD5 md5 = MD5.Create()) return md5.ComputeHash(data); }

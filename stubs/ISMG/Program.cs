@@ -23,12 +23,12 @@ namespace ISMG
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                string[] w = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                string[] w = line.Trim().Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
                 if (w.Length == 0) continue;
-                if (w[0] == "mo" && w.Length == 3) stub.SendMo(w[1], w[2]);
+                if (w[0] == "mo" && w.Length == 4) stub.SendMo(w[1], w[2], w[3]);
                 else if (line.Trim() == "active") stub.SendActiveTest();
                 else if (line.Trim() == "terminate") stub.SendTerminate();
-                else stub.Print("commands: mo <mobile> <text> | active | terminate");
+                else stub.Print("commands: mo <mobile> <dest> <text> | active | terminate");
             }
             // 标准输入结束后继续服务（可用</dev/null在后台运行）
             Thread.Sleep(Timeout.Infinite);

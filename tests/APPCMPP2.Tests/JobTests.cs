@@ -88,10 +88,15 @@ namespace APPCMPP2.Tests
             string longText = string.Concat(Enumerable.Repeat("长短信内容分成三条", 17));
             DbHelperInsert("short-row", "13900000001", "短信测试一");
             DbHelperInsert("long-row", "13900000002", longText);
+            DbHelperInsert("wap-row", "13900000004", "新品上市", "http://wap.example.cn/新品?id=1");
 
-            // J4: sent, recorded with the stand-in's Msg_Id, wait rows deleted; the long text in parts.
-            Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mt_sent WHERE guid IN ('short-row','long-row') AND msg_id > 0") == 2, 40));
+            // J4: sent, recorded with the stand-in's Msg_Id and the time of sending, wait rows deleted;
+            // the long text in parts, the row with a wap_url as a WAP Push.
+            Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mt_sent WHERE guid IN ('short-row','long-row','wap-row') AND msg_id > 0") == 3, 40));
+            Assert.Equal(2, AppFixture.Count("SELECT COUNT(*) FROM mt_sent WHERE guid IN ('short-row','long-row') AND submit_time > NOW() - INTERVAL 1 HOUR"));
             Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mt_wait") == 0));
+            Assert.Single(_app.IsmgLines("SUBMIT").Where(l => l.Contains("mobile=13900000004") && l.Contains(" fmt=4 ")
+                && l.EndsWith(" wap=http://wap.example.cn/新品?id=1 text=新品上市")));
             Assert.Single(_app.IsmgLines("SUBMIT").Where(l => l.Contains("mobile=13900000001") && l.EndsWith("text=短信测试一")));
             List<string> parts = _app.IsmgLines("SUBMIT").Where(l => l.Contains("mobile=13900000002")).ToList();
             Assert.Equal(new[] { "part=1/3", "part=2/3", "part=3/3" }, parts.Select(l => l.Split(' ')[3]));
@@ -108,18 +113,19 @@ namespace APPCMPP2.Tests
             Assert.Single(_app.IsmgLines("SUBMIT").Where(l => l.Contains("mobile=13900000001")));
         }
 
-        private static void DbHelperInsert(string guid, string mobile, string text)
+        private static void DbHelperInsert(string guid, string mobile, string text, string wapUrl = "")
         {
-            TalveLia.SMS.DBFactory.DbHelper.ExecuteNonQuery("INSERT INTO mt_wait (guid, gateway_id, mobile_no, sms_content, long_serv_no)"
-                + " VALUES (@p0, 'GW01', @p1, @p2, '1065800001')", guid, mobile, text);
+            TalveLia.SMS.DBFactory.DbHelper.ExecuteNonQuery("INSERT INTO mt_wait (guid, gateway_id, mobile_no, sms_content, long_serv_no, wap_url)"
+                + " VALUES (@p0, 'GW01', @p1, @p2, '1065800001', @p3)", guid, mobile, text, wapUrl);
         }
 
         [Fact]
         public void J06_StoresAnMoMessage()
         {
             Connected();
-            Assert.True(_app.Ismg.SendMo("13900000006", "上行短信测试"));
-            Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mo_info WHERE mobile_no='13900000006' AND sms_content='上行短信测试' AND program_id='GW01'") == 1));
+            Assert.True(_app.Ismg.SendMo("13900000006", "10658000016", "上行短信测试"));
+            Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mo_info WHERE mobile_no='13900000006' AND long_serv_no='10658000016'"
+                + " AND sms_content='上行短信测试' AND program_id='GW01'") == 1));
         }
 
         [Fact]
@@ -172,6 +178,10 @@ namespace APPCMPP2.Tests
             _app.Form.BeginInvoke((Action)(() => ((Button)sys.Controls.Find("SaveButton", true)[0]).PerformClick()));
             _app.AnswerMessageBox("OK");
             Assert.Equal("999", ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["MsgListBoxMaxRow"].Value);
+            _app.Ui(() => sys.Close());
+            // Opened again, the form shows what was saved.
+            sys = _app.Ui(() => { SysForm f = new SysForm(); f.Show(); return f; });
+            Assert.Equal("999", _app.Ui(() => box("MsgListBoxMaxRow").Text));
             File.WriteAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, before);
             _app.Ui(() => sys.Close());
         }

@@ -168,6 +168,9 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
             }
 
             msgContent = submit.MTWait.SMS_CONTENT;
+            // The time is set before the packets go out: the response threads may store the
+            // record as soon as a SUBMIT_RESP arrives.
+            submit.SubmitTime = DateTime.Now;
             // Long content is split. Every part carries the same SeqID, the part count as MSG_SUM
             // and its dictionary key as MSG_SUB; three parts give MSG_SUM 3.
             if (MTFactory.checkSplitSMSContent(msgContent) == false)
@@ -189,7 +192,6 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
             OnMsg(msg, MsgLevel.Msg);
             // A split message counts once toward _submitSeq and takes one window slot, however
             // many parts it has.
-            submit.SubmitTime = DateTime.Now;
             _submitSeq++;
             if (_submitSeq >= _mtLimit)
             {
