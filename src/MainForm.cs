@@ -1345,7 +1345,8 @@ namespace TalveLia.SMS.APPCMPP2
 
         /// <summary>
         /// Runs every 10 seconds and compares only the day of the month. When the day changes it
-        /// rolls both logs to new dated files, then calls Start again without checking _isStart.
+        /// rolls both logs to new dated files, then calls Start again if the user started the
+        /// service and no exit is waiting for the workers.
         /// </summary>
         private void OnLogTimer(object sender, EventArgs e)
         {
@@ -1353,7 +1354,8 @@ namespace TalveLia.SMS.APPCMPP2
             {
                 lastLogDate = DateTime.Now.Day;
                 OpenLogFile();
-                Start();
+                if (_isStart && !_allowExit)
+                    Start();
             }
         }
 

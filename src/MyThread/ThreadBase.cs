@@ -102,6 +102,8 @@ namespace TalveLia.SMS.APPCMPP2.MyThread
                 }
             }
             catch (ThreadAbortException ex) { }
+            // Abort refuses a suspended thread but marks it; the abort happens once it is resumed.
+            catch (ThreadStateException ex) { _thread.Resume(); }
             catch (Exception ex) { }
             finally
             {
@@ -126,6 +128,8 @@ namespace TalveLia.SMS.APPCMPP2.MyThread
                 }
             }
             catch (ThreadAbortException ex) { }
+            // Abort refuses a suspended thread but marks it; the abort happens once it is resumed.
+            catch (ThreadStateException ex) { _thread.Resume(); }
             catch (Exception ex) { }
             finally
             {
@@ -143,9 +147,11 @@ namespace TalveLia.SMS.APPCMPP2.MyThread
         {
             try
             {
-                // A thread that is already stopped or suspended is left alone. The state event is
-                // raised before the suspend takes effect.
-                if (_thread != null && _thread.ThreadState != ThreadState.Stopped && _thread.ThreadState != ThreadState.Suspended)
+                // A thread that is not started, stopped, aborting or already suspended is left
+                // alone; the flags are tested one by one. The state event is raised before the
+                // suspend takes effect.
+                if (_thread != null && (_thread.ThreadState & (ThreadState.Unstarted | ThreadState.Stopped | ThreadState.Suspended
+                    | ThreadState.SuspendRequested | ThreadState.AbortRequested | ThreadState.Aborted)) == 0)
                 {
                     OnThreadState(ThreadState.Suspended);
                     lock (_syncSuspendLogLockObject)

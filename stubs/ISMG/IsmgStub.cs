@@ -25,6 +25,8 @@ namespace ISMG
         private TcpListener _listener;
         private volatile Session _current;
         private int _seq;
+        /// <summary>接下来这么多个SUBMIT不应答（试重提）</summary>
+        public int HoldSubmits;
         private long _msgId;
 
         /// <param name="port">端口，0表示任选（见Port）</param>
@@ -228,6 +230,12 @@ namespace ISMG
             {
                 Print("SUBMIT seq=" + seq + ": bad packet (length " + p.Length + "), answered Result 1");
                 Send(s, SUBMIT | RESP, seq, Cat(B64(msgId), new byte[] { 1 }));
+                return;
+            }
+            if (HoldSubmits > 0)
+            {
+                HoldSubmits--;
+                Print("SUBMIT seq=" + seq + ": held, not answered");
                 return;
             }
             Send(s, SUBMIT | RESP, seq, Cat(B64(msgId), new byte[] { 0 }));

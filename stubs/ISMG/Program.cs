@@ -28,7 +28,8 @@ namespace ISMG
                 if (w[0] == "mo" && w.Length == 4) stub.SendMo(w[1], w[2], w[3]);
                 else if (line.Trim() == "active") stub.SendActiveTest();
                 else if (line.Trim() == "terminate") stub.SendTerminate();
-                else stub.Print("commands: mo <mobile> <dest> <text> | active | terminate");
+                else if (w[0] == "hold" && w.Length == 2 && int.TryParse(w[1], out stub.HoldSubmits)) stub.Print("next " + w[1] + " SUBMIT(s) not answered");
+                else stub.Print("commands: mo <mobile> <dest> <text> | active | terminate | hold <n>");
             }
             // 标准输入结束后继续服务（可用</dev/null在后台运行）
             Thread.Sleep(Timeout.Infinite);

@@ -53,6 +53,14 @@ namespace APPCMPP2.Tests
             Assert.NotNull(_app.Field<MyControls.VistaClock>("vistaClock1").PositionRect);
             Assert.Contains(_app.ListLines(), l => l.EndsWith("日志维护成功!"));
             Assert.Contains("日志维护成功!", LogFile("Log"));
+
+            // A day change before the start rolls the logs but starts nothing.
+            _app.Ui(() =>
+            {
+                typeof(MainForm).GetField("lastLogDate", AppFixture.Private).SetValue(_app.Form, 0);
+                _app.Call("OnLogTimer", _app.Form, EventArgs.Empty);
+            });
+            Assert.True(_app.Field<TalveLia.SMS.APPCMPP2.MyThread.ThreadBase>("_dbTestThread").IsStop());
         }
 
         [Fact]
@@ -79,6 +87,17 @@ namespace APPCMPP2.Tests
             Assert.True(AppFixture.Until(() => _app.IsmgLines("CONNECT seq").Count > logins), "no new login after TERMINATE");
             Assert.Contains(_app.ListLines(), l => l.Contains("服务器主动断开连接"));
             Connected();
+
+            // A response that no case handles, here a failed CANCEL_RESP, leaves the link as it is.
+            Queue<byte[]> received = _app.Field<Queue<byte[]>>("_cmppReceiveQueue");
+            lock (((System.Collections.ICollection)received).SyncRoot)
+            {
+                received.Enqueue(new byte[] { 0, 0, 0, 13, 0x80, 0, 0, 7, 0, 0, 0, 9, 1 });
+            }
+            _app.Field<SyncEvents>("_cmppSyncEvents").NewItemEvent.Set();
+            Thread.Sleep(1000);
+            Assert.True(_app.Field<CMPPClient>("_cmppClient").IsConnected);
+            Assert.DoesNotContain(_app.ListLines(), l => l.Contains("CONNECT_RESP 状态=1"));
         }
 
         [Fact]
@@ -111,6 +130,12 @@ namespace APPCMPP2.Tests
             Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mt_wait") == 0));
             Thread.Sleep(1000);
             Assert.Single(_app.IsmgLines("SUBMIT").Where(l => l.Contains("mobile=13900000001")));
+
+            // A SUBMIT left unanswered is sent again after ReSubmitInterval, then recorded.
+            _app.Ismg.HoldSubmits = 1;
+            DbHelperInsert("held-row", "13900000003", "重提测试");
+            Assert.True(AppFixture.Until(() => AppFixture.Count("SELECT COUNT(*) FROM mt_sent WHERE guid='held-row' AND msg_id > 0") == 1, 20));
+            Assert.Equal(2, _app.IsmgLines("SUBMIT").Count(l => l.Contains("mobile=13900000003") && l.EndsWith("text=重提测试")));
         }
 
         private static void DbHelperInsert(string guid, string mobile, string text, string wapUrl = "")

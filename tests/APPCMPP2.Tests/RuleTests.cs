@@ -184,5 +184,26 @@ namespace APPCMPP2.Tests
             events.ExitThreadEvent.Set();
             Assert.True(AppFixture.Until(() => worker.IsStop(), 10));
         }
+
+        [Fact]
+        public void Stop_EndsWorkersSuspendedWhileTheyWait()
+        {
+            SyncEvents events = new SyncEvents(), other = new SyncEvents();
+            ThreadBase[] workers =
+            {
+                new ReceiveThread(new CMPPClient(new Queue<byte[]>(), other), events, new Queue<byte[]>(), new Queue<MOInfo>(), other,
+                    new Queue<ReportInfo>(), other, new Queue<byte[]>(), other),
+                new MOInfoThread(new SyncEvents(), new Queue<MOInfo>()),
+            };
+            foreach (ThreadBase worker in workers)
+            {
+                worker.StartRun();
+                Thread thread = (Thread)typeof(ThreadBase).GetField("_thread", AppFixture.Private).GetValue(worker);
+                Assert.True(AppFixture.Until(() => (thread.ThreadState & ThreadState.WaitSleepJoin) != 0, 10));
+                worker.Suspend();
+                worker.Stop();
+                Assert.True(AppFixture.Until(() => !thread.IsAlive, 5), worker.GetType().Name + " did not end");
+            }
+        }
     }
 }

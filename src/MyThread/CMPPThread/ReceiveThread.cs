@@ -192,8 +192,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                         DealTerminate();
                         break;
 
-                    default:
-                        DealConnResp(data);
+                    default: //查询、取消、拆除响应等不处理
                         break;
                 }
             }
@@ -226,7 +225,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
         {
             // A suspended thread is resumed through StartRun, which also sets NewItemEvent. Run
             // can then reach the exit event and leave normally.
-            if (_thread != null && _thread.ThreadState == ThreadState.Suspended)
+            if (_thread != null && (_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
             {
                 StartRun();
             }

@@ -94,7 +94,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
         /// </summary>
         public override void Stop()
         {
-            if (_thread != null && _thread.ThreadState == ThreadState.Suspended)
+            if (_thread != null && (_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
             {
                 base.Stop();
             }

@@ -191,7 +191,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
         public override void Stop()
         {
             // A suspended thread is run again through StartRun before the exit event is set.
-            if (_thread != null && _thread.ThreadState == ThreadState.Suspended)
+            if (_thread != null && (_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
             {
                 this.StartRun();
             }

@@ -115,7 +115,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
         /// CMPP短信发送
         /// </summary>
         /// <returns></returns>
-        private Boolean CMPPSubmit(SubmitInfo submit)
+        private Boolean CMPPSubmit(SubmitInfo submit, Boolean reSubmit = false)
         {
             String msgContent;
             String msg;
@@ -127,13 +127,13 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                 _syncEvents.ExitThreadEvent.WaitOne(1000, false);
                 return false;
             }
-            // 检查guid是否已经发送过
-            if (!CheckRepeat.Instance.checkMessageId(submit.MTWait.Guid))
+            // 检查guid是否已经发送过。A resubmit sends a window entry whose guid its first send cached.
+            if (!reSubmit && !CheckRepeat.Instance.checkMessageId(submit.MTWait.Guid))
             {
                 log4netService.Debug("【提交】添加 guid=" + submit.MTWait.Guid + ",手机号码：" + submit.MTWait.MOBILE_NO);
                 CheckRepeat.Instance.addSubmitMessageToCache(submit.MTWait.Guid);
             }
-            else
+            else if (!reSubmit)
             {
                 log4netService.Debug("【提交】【guid已经发送过】 guid=" + submit.MTWait.Guid + ",手机号码：" + submit.MTWait.MOBILE_NO);
                 submit.SubmitTime = DateTime.Now;
@@ -150,15 +150,16 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
             {
                 // The window entry is added before the packet goes out, so a reply that arrives at
                 // once can be matched by the response thread. A SeqID already in the window is
-                // treated as sent.
+                // treated as sent, except by a resubmit, which sends only an entry still in the
+                // window.
                 lock (_syncSlidingWindowDicObject)
                 {
-                    if (_slidingWindowDic.ContainsKey(submit.SeqID))
+                    if (_slidingWindowDic.ContainsKey(submit.SeqID) != reSubmit)
                     {
                         OnMsg("SeqID已存在，返回true", MsgLevel.Debug);
                         return true;
                     }
-                    _slidingWindowDic.Add(submit.SeqID, submit);
+                    if (!reSubmit) _slidingWindowDic.Add(submit.SeqID, submit);
                 }
             }
             catch (Exception ex)
@@ -263,7 +264,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                 {
                     OnMsg(String.Format("【ReSubmit】----submit:guid：{0}手机号码：{1}，listCount={2}", submit.MTWait.Guid, submit.MTWait.MOBILE_NO, main_slidingWindowDic.Count), MsgLevel.Msg);
                     // The first failed send ends this round.
-                    if (!CMPPSubmit(submit))
+                    if (!CMPPSubmit(submit, true))
                     {
                         return;
                     }
@@ -355,11 +356,6 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                     break;
 
                 //待发送确认
-                lock (_syncSlidingWindowDicObject)
-                {
-                    _slidingWindowDic.Clear();
-                    _slidingWindowEvents.NewItemEvent.Set();
-                }
                 if (_submitDicCount != 0)
                 {
                     num3++;
@@ -373,6 +369,12 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                     else
                     {
                         OnMsg("[重提]处理完成，断开连接", MsgLevel.Debug);
+                        // The unanswered entries are dropped only once the link is given up.
+                        lock (_syncSlidingWindowDicObject)
+                        {
+                            _slidingWindowDic.Clear();
+                            _slidingWindowEvents.NewItemEvent.Set();
+                        }
                         _cmppClient.IsConnected = false;
                         _connectEvents.NewItemEvent.Set();
                         break;//退出do循环

@@ -74,7 +74,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.DataThread
         {
             // A suspended thread cannot observe the exit event, so it is aborted. Otherwise,
             // setting the event lets Run finish.
-            if (_thread != null && _thread.ThreadState == ThreadState.Suspended)
+            if (_thread != null && (_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
             {
                 base.Stop();
             }

@@ -90,7 +90,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.DataThread
         public override void Stop()
         {
             // A suspended thread is aborted, since it cannot observe the exit event.
-            if (_thread != null && _thread.ThreadState == ThreadState.Suspended)
+            if (_thread != null && (_thread.ThreadState & (ThreadState.Suspended | ThreadState.SuspendRequested)) != 0)
             {
                 base.Stop();
             }
