@@ -63,42 +63,42 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
 
         private void DealConnResp(byte[] data)
         {
-            CMPP_CONNECT_RESP receiveDATA = new CMPP_CONNECT_RESP(data);
+            CMPP_CONNECT_RESP connectResp = new CMPP_CONNECT_RESP(data);
             // Any non-zero status leaves the client disconnected, so ConnectThread tries again.
-            _cmppClient.IsConnected = (receiveDATA.Status == 0);
-            OnMsg(StateDictionary.ConnResDictionary(receiveDATA.Status), MsgLevel.Msg);
+            _cmppClient.IsConnected = (connectResp.Status == 0);
+            OnMsg(StateDictionary.ConnResDictionary(connectResp.Status), MsgLevel.Msg);
         }
 
         private void DealDeliver(byte[] data)
         {
-            CMPP_DELIVER receiveDATA = new CMPP_DELIVER(data);
+            CMPP_DELIVER deliver = new CMPP_DELIVER(data);
             OnMsg("收到状态报告或收到MO，正在处理...   时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), MsgLevel.Debug);
             // Acknowledged with result 0 before parsing. A failure below is only logged, and the
             // message is not refused.
-            _cmppClient.DeliverResp(receiveDATA.Msg_Id, 0, receiveDATA.Header.Sequence_Id);
+            _cmppClient.DeliverResp(deliver.Msg_Id, 0, deliver.Header.Sequence_Id);
             try
             {
-                OnMsg("RECEIVE:" + receiveDATA.Registered_Delivery, MsgLevel.Msg);
+                OnMsg("RECEIVE:" + deliver.Registered_Delivery, MsgLevel.Msg);
 
                 // 0 means an MO message. Every other value is handled as a status report.
-                switch (receiveDATA.Registered_Delivery)
+                switch (deliver.Registered_Delivery)
                 {
                     case 0://表示该消息为MO上行消息
 
-                        MOInfo MOInfo = new MOInfo(Guid.NewGuid().ToString(), receiveDATA.Msg_Id,
-                            DateTime.Now, receiveDATA.Dest_Id, receiveDATA.Service_Id,
-                            receiveDATA.Src_terminal_Id, ShareData.CurrentISMG, receiveDATA.Msg_Content, "",
+                        MOInfo moInfo = new MOInfo(Guid.NewGuid().ToString(), deliver.Msg_Id,
+                            DateTime.Now, deliver.Dest_Id, deliver.Service_Id,
+                            deliver.Src_terminal_Id, ShareData.CurrentISMG, deliver.Msg_Content, "",
                             SysConf.Instance.ProgramID);
 
                         // The item is queued before the event is set, so MOInfoThread finds it
                         // when it wakes.
-                        _moinfoData = MOInfo;
+                        _moinfoData = moInfo;
                         _moinfoEvents.NewItemEvent.Set();
-                        OnMsg(String.Format("收到MO信息  手机号码=[{0}] 目的号码=[{1}] 内容=[{2}]   时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), MOInfo.MOBILE_NO, MOInfo.LONG_SERV_NO, MOInfo.SMS_CONTENT), MsgLevel.Msg);
+                        OnMsg(String.Format("收到MO信息  手机号码=[{0}] 目的号码=[{1}] 内容=[{2}]   时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), moInfo.MOBILE_NO, moInfo.LONG_SERV_NO, moInfo.SMS_CONTENT), MsgLevel.Msg);
                         break;
 
                     default: //1表示该消息为状态信息
-                        CMPP_Msg_Content reportMsg = new CMPP_Msg_Content(receiveDATA.Report);
+                        CMPP_Msg_Content reportMsg = new CMPP_Msg_Content(deliver.Report);
                         bool isDeliver = false;
                         // Exact, case-sensitive match. Every other status counts as not delivered.
                         if (reportMsg.Stat == "DELIVRD")
@@ -118,13 +118,6 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
             }
             catch (Exception ex)
             {
-                string msg = string.Format("收到DELIVER数据错误");
-                try
-                {
-                    msg = string.Format("收到DELIVER数据错误 DELIVER: {0}", receiveDATA.ToString());
-                }
-                catch
-                { }
                 OnMsg("[收到DELIVER数据错误]:" + ex.Message, MsgLevel.Err);
             }
         }
@@ -153,9 +146,6 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                 OnMsg("收到消息了!", MsgLevel.Debug);
                 MessageEventArgs args = new MessageEventArgs(data);
                 MessageHeader header = args.Header;
-                byte[] tmpBy = new byte[header.Total_Length];
-                header.ToBytes().CopyTo(tmpBy, 0);
-                args.BodyData.CopyTo(tmpBy, 12);
                 #region
 
                 // Keeps keepalive traffic out of the debug log.

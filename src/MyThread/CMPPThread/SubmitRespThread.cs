@@ -22,7 +22,6 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
         /// 同步_slidingWindowDic的对象
         /// </summary>
         Object _syncSlidingWindowDicObject;
-        CMPP_SUBMIT_RESP response;
         SubmitInfo submit;
         /// <summary>
         /// 构造函数

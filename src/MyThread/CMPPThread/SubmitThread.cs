@@ -181,12 +181,12 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
             }
             else
             {
-                System.Collections.Generic.Dictionary<System.Int32, System.String> dic = MTFactory.SplitContent(msgContent);
-                foreach (System.Collections.Generic.KeyValuePair<System.Int32, System.String> item in dic)
+                Dictionary<Int32, String> parts = MTFactory.SplitContent(msgContent);
+                foreach (KeyValuePair<Int32, String> part in parts)
                 {
                     //CMPP发送函数
-                    _cmppClient.Submit(0, submit.MTWait.MOBILE_NO, item.Value, submit.SeqID, submit.MTWait.SERV_CODE, submit.MTWait.FEE_TYPE, submit.MTWait.FEE,
-                         submit.MTWait.LONG_SERV_NO, submit.MTWait.WapURL, (uint)dic.Count, (uint)item.Key);
+                    _cmppClient.Submit(0, submit.MTWait.MOBILE_NO, part.Value, submit.SeqID, submit.MTWait.SERV_CODE, submit.MTWait.FEE_TYPE, submit.MTWait.FEE,
+                         submit.MTWait.LONG_SERV_NO, submit.MTWait.WapURL, (uint)parts.Count, (uint)part.Key);
                 }
             }
             msg = string.Format("发送短信 手机号码=[{0}] 发送号码=[{1}] 内容=[{2}]----时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), submit.MTWait.MOBILE_NO, submit.MTWait.LONG_SERV_NO, submit.MTWait.SMS_CONTENT);
@@ -210,7 +210,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
         /// </summary>
         protected override void Run()
         {
-            Int32 num = 0;      //数量
+            Int32 queueCount = 0;      //数量
             while (true)
             {
                 // This waits for new items for at most _activeTestInterval ms. Each signal drains
@@ -224,19 +224,19 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                         SlidingWindowSubmit();
                         lock (((System.Collections.ICollection)_submitQueue).SyncRoot)
                         {
-                            num = _submitQueue.Count;
+                            queueCount = _submitQueue.Count;
                         }
-                    } while (num > 0);
+                    } while (queueCount > 0);
                 }
 
                 lock (((System.Collections.ICollection)_submitQueue).SyncRoot)
                 {
-                    num = _submitQueue.Count;
+                    queueCount = _submitQueue.Count;
                 }
 
                 // A link test is sent only after a full interval with no signal and an empty
                 // queue.
-                if (num <= 0)
+                if (queueCount <= 0)
                 {
                     ActiveTest();
                 }
@@ -252,17 +252,17 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
             {
                 // Entries are copied under the lock and sent outside it. Sends may sleep, and
                 // holding the lock would stop the response thread from removing entries meanwhile.
-                List<SubmitInfo> main_slidingWindowDic = new List<SubmitInfo>(); ;
+                List<SubmitInfo> windowEntries = new List<SubmitInfo>();
                 lock (_syncSlidingWindowDicObject)
                 {
                     foreach (KeyValuePair<UInt64, SubmitInfo> item in _slidingWindowDic)
                     {
-                        main_slidingWindowDic.Add(item.Value);
+                        windowEntries.Add(item.Value);
                     }
                 }
-                foreach (SubmitInfo submit in main_slidingWindowDic)
+                foreach (SubmitInfo submit in windowEntries)
                 {
-                    OnMsg(String.Format("【ReSubmit】----submit:guid：{0}手机号码：{1}，listCount={2}", submit.MTWait.Guid, submit.MTWait.MOBILE_NO, main_slidingWindowDic.Count), MsgLevel.Msg);
+                    OnMsg(String.Format("【ReSubmit】----submit:guid：{0}手机号码：{1}，listCount={2}", submit.MTWait.Guid, submit.MTWait.MOBILE_NO, windowEntries.Count), MsgLevel.Msg);
                     // The first failed send ends this round.
                     if (!CMPPSubmit(submit, true))
                     {
@@ -347,7 +347,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                 OnMsg(String.Format("_slidingWindowSize:{0},num:{1},i:{2}", _slidingWindowSize, submitDicCount, i), MsgLevel.Msg);
             }
 
-            Int32 num3 = 0;
+            Int32 reSubmitRounds = 0;
             do
             {
                 // The response thread sets this event when the window empties, which ends the wait
@@ -358,12 +358,12 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.CMPPThread
                 //待发送确认
                 if (_submitDicCount != 0)
                 {
-                    num3++;
+                    reSubmitRounds++;
                     // There are at most two resubmit rounds. After that the link is marked down
                     // and the connect thread is signalled.
-                    if (num3 <= 2)
+                    if (reSubmitRounds <= 2)
                     {
-                        OnMsg(String.Format("[重提]，num3={0},_submitDicCount={1}", num3, _submitDicCount), MsgLevel.Debug);
+                        OnMsg(String.Format("[重提]，num3={0},_submitDicCount={1}", reSubmitRounds, _submitDicCount), MsgLevel.Debug);
                         SlidingWindowReSubmit();
                     }
                     else
