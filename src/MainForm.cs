@@ -215,7 +215,7 @@ namespace TalveLia.SMS.APPCMPP2
 
             // Must follow InitializeComponent. OpenLogFile reports through OnMsg and ShowMsg,
             // which touch MsgListBox, and the worker events wired below update the status labels.
-            InitDate();
+            InitData();
         }
 
         #endregion Constructors
@@ -296,7 +296,7 @@ namespace TalveLia.SMS.APPCMPP2
             HideMsgButton_Click(sender, e);
         }
 
-        private void InitDate()
+        private void InitData()
         {
             //启动打开日志文件
             OpenLogFile();
@@ -1400,11 +1400,11 @@ namespace TalveLia.SMS.APPCMPP2
             }
         }
 
-        private void OnSetState(Label labe, ThreadState state)
+        private void OnSetState(Label label, ThreadState state)
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new SetStateDelegate(OnSetState), labe, state);
+                this.Invoke(new SetStateDelegate(OnSetState), label, state);
                 return;
             }
 
@@ -1413,16 +1413,16 @@ namespace TalveLia.SMS.APPCMPP2
             switch (state)
             {
                 case ThreadState.Running:
-                    labe.Text = "运行中...";
-                    labe.ForeColor = System.Drawing.Color.Blue;
+                    label.Text = "运行中...";
+                    label.ForeColor = System.Drawing.Color.Blue;
                     break;
                 case ThreadState.Stopped:
-                    labe.Text = "停止！";
-                    labe.ForeColor = System.Drawing.Color.Red;
+                    label.Text = "停止！";
+                    label.ForeColor = System.Drawing.Color.Red;
                     break;
                 case ThreadState.Suspended:
-                    labe.Text = "挂起";
-                    labe.ForeColor = System.Drawing.Color.Yellow;
+                    label.Text = "挂起";
+                    label.ForeColor = System.Drawing.Color.Yellow;
                     break;
             }
             Application.DoEvents();
@@ -1700,9 +1700,9 @@ namespace TalveLia.SMS.APPCMPP2
         /// Called with each result from the database test thread. On success every worker gets
         /// StartRun. _mtWaitResetThread runs only on the first success in the life of the process.
         /// </summary>
-        private void ThreadAllStart(bool flag)
+        private void ThreadAllStart(bool result)
         {
-            if (flag)
+            if (result)
             {
                 if (!_isMTWaitDataReset)
                 {
@@ -1726,7 +1726,7 @@ namespace TalveLia.SMS.APPCMPP2
                 // _dbTestLastResult starts true, so only the first failure after a success logs
                 // the error and suspends the workers. Repeated failures do nothing until a success
                 // resets the flag.
-                if (!flag && _dbTestLastResult)
+                if (!result && _dbTestLastResult)
                 {
                     _dbTestLastResult = false;
                     this.OnMsg("数据库连接错误！请检查网络或数据库设置", MsgLevel.Err);
@@ -1759,7 +1759,7 @@ namespace TalveLia.SMS.APPCMPP2
 
         #region Delegates
 
-        private delegate void SetStateDelegate(Label labe, ThreadState state);
+        private delegate void SetStateDelegate(Label label, ThreadState state);
 
         private delegate void ShowMessageDelegate(string msg);
 

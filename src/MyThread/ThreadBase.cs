@@ -112,7 +112,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread
         }
         #endregion
 
-        #region StopImmediatly
+        #region StopImmediately
         /// <summary>
         /// 强行终止线程
         /// </summary>

@@ -70,11 +70,9 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.DataThread
         /// Soft limit. The check runs before a batch of up to 100 is added, so the queue can reach
         /// 199 (99 + 100).
         /// </summary>
-        private bool checkFull()//检查队列
+        private bool IsQueueFull()//检查队列
         {
-            bool is_full = _submitCount >= 100;//允许队列中保留数据
-
-            return is_full;
+            return _submitCount >= 100;//允许队列中保留数据
         }
 
         protected override void Run()
@@ -85,9 +83,7 @@ namespace TalveLia.SMS.APPCMPP2.MyThread.DataThread
             {
                 lock (_syncSuspendLogLockObject)
                 {
-                    bool is_full = checkFull();
-
-                    if (is_full)//队列已满
+                    if (IsQueueFull())//队列已满
                     {
                         OnMsg("【待发送】队列已满...等待数:" + _submitCount, MsgLevel.Msg);
                         Thread.Sleep(500);
